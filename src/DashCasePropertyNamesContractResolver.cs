@@ -1,0 +1,10 @@
+namespace StarTaker.Utility
+{
+    public class DashCasePropertyNamesContractResolver : DelimiterCasePropertyNamesContractResolver
+    {
+        protected override char GetDelimiterCore()
+        {
+            return '-';
+        }
+    }
+}

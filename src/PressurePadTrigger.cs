@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace StarTaker
+{
+    public class PressurePadTrigger : Trigger
+    {
+        void OnCollisionEnter2D(Collision2D collider)
+        {
+            Toggle();
+        }
+
+        void OnCollisionExit2D(Collision2D collision)
+        {
+            Toggle();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace StarTaker.Configuration
+{
+	public class Animation
+	{
+		public Animation()
+		{
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace StarTaker.Utility
+{
+    public static class Texture2DUtility
+    {
+        public static Texture2D LoadTexture(string imagePath)
+        {
+            var texture = new Texture2D(0, 0);
+            try
+            {
+                var mapFileInBytes = File.ReadAllBytes(imagePath);
+                texture.LoadImage(mapFileInBytes);
+
+                texture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false, true);
+                texture.filterMode = FilterMode.Point;
+
+                texture.LoadImage(mapFileInBytes);
+
+                return texture;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(
+                    "Failed to load texture from image '{0}' with error '{1}'.".FormatInvariant(imagePath, e.Message));
+                return null;
+            }
+        }
+    }
+}
