@@ -13,7 +13,7 @@ namespace StarTaker
 
         public enum ColliderType
         {
-            Box,
+            RectBlock,
             Polygon
         }
 
@@ -25,7 +25,7 @@ namespace StarTaker
 
         public TileCollider(float x, float y, float width, float height, Dictionary<string, string> properties)
         {
-            Type = ColliderType.Box;
+            Type = ColliderType.RectBlock;
             X = x;
             Y = y;
             Width = width;

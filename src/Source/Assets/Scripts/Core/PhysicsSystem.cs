@@ -137,7 +137,7 @@ namespace StarTaker
                             var value = (TileCollider.ColliderTriggerType) Enum.Parse(typeof(TileCollider.ColliderTriggerType), triggerType);
                             switch (value)
                             {
-                                case TileCollider.ColliderTriggerType.PortalBlock:
+                                case TileCollider.ColliderTriggerType.Ladder:
                                     triggerPaths.Add(colliderPath);
                                     break;
                             }
@@ -222,7 +222,7 @@ namespace StarTaker
         /// <param name="isTriggerCollider">
         ///     Whether or not to tag the collider as a trigger.
         /// </param>
-        public void SetupObjectTileCollider(Tile tile, GameObject go, bool isTriggerCollider)
+        public void SetupObjectTileCollider(Tile tile, GameObject go, bool isTriggerCollider = false)
         {
             if (tile.Collider == null)
             {
