@@ -210,6 +210,7 @@ namespace StarTaker
 		{
 			m_scene.CleanupMap();
 			m_scene.CleanupPlayer();
+			m_sound.Cleanup();
 
 			m_input.ReloadRequested -= OnReloadRequested;
 			m_input.ScreenshotDrawRequested -= OnScreenshotDrawRequested;

@@ -173,8 +173,12 @@ namespace StarTaker
 
 		private void ActivatePortal(Portal portal)
 		{
+			var map = Game.Instance.Map;
 			portal.Activate();
-			PortalActivated.Raise(portal);
+			if (Game.Instance.Map != map)
+			{
+				PortalActivated.Raise(portal);
+			}
 		}
 
 		private const string c_horizontalAxis = "Horizontal";
