@@ -137,8 +137,9 @@ namespace UnityEngine
             foreach (var body in Engine.Components().OfType<Rigidbody2D>().ToList())
             {
                 body.velocity = body.velocity + new Vector2(0, c_gravity * body.gravityScale * Time.deltaTime);
-                Move(body, 0);
-                Move(body, 1);
+                var solids = Colliders().Where(collider => !collider.isTrigger && collider.gameObject != body.gameObject).Select(collider => collider.WorldPoints()).ToList();
+                Move(body, 0, solids);
+                Move(body, 1, solids);
             }
 
             var touching = new HashSet<(Collider2D, Collider2D)>();
@@ -184,7 +185,7 @@ namespace UnityEngine
         }
 
         /// <summary>Moves a body along one axis, stopping a small gap before the first solid collider in its way.</summary>
-        private static void Move(Rigidbody2D body, int axis)
+        private static void Move(Rigidbody2D body, int axis, List<Vector2[]> solids)
         {
             var velocity = body.velocity;
             var delta = (axis == 0 ? velocity.x : velocity.y) * Time.deltaTime;
@@ -196,7 +197,6 @@ namespace UnityEngine
             var sign = Math.Sign(delta);
             var allowed = Math.Abs(delta);
             var blocked = false;
-            var solids = Colliders().Where(collider => !collider.isTrigger && collider.gameObject != body.gameObject).Select(collider => collider.WorldPoints()).ToList();
             foreach (var bodyCollider in body.gameObject.m_components.OfType<Collider2D>().Where(collider => collider.enabled && !collider.isTrigger))
             {
                 var bounds = Bounds(bodyCollider.WorldPoints(), 0);
