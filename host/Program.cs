@@ -37,9 +37,10 @@ namespace StarTaker.Host
 
         public static string Status(Game game)
         {
-            var position = game.Scene.GetPlayerGameObject().transform.position;
-            return string.Format(CultureInfo.InvariantCulture, "map {0}, player ({1:0.00}, {2:0.00}), state {3}, input {4}",
-                game.Map.Name, position.x, position.y, game.Player.State, game.Input.Mode);
+            var player = game.Scene?.GetPlayerGameObject();
+            var position = player != null ? string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", player.transform.position.x, player.transform.position.y) : "none";
+            return string.Format(CultureInfo.InvariantCulture, "map {0}, player {1}, state {2}, input {3}",
+                game.Map?.Name ?? "none", position, game.Player?.State.ToString() ?? "none", game.Input?.Mode.ToString() ?? "none");
         }
 
         public static void Main(string[] args)

@@ -84,6 +84,7 @@ namespace StarTaker
 			}
 
 			SetupLevelListeners();
+			LoadLevelState();
 		}
 
 		private void Start () 
@@ -239,6 +240,14 @@ namespace StarTaker
 			m_lastUsedPortal = m_gameState.StartingPortal;
 
 			LoadLevel(m_gameState.CurrentLevel + c_mapFileExtension, m_gameState.StartingPortal);
+		}
+
+		private void LoadLevelState()
+		{
+			if (!m_gameState.Levels.ContainsKey(m_map.Name))
+			{
+				return;
+			}
 
 			var level = m_gameState.Levels[m_map.Name];
 			foreach (var targetMapObject in m_map.Targets)

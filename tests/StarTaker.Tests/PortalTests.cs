@@ -57,6 +57,22 @@ namespace StarTaker.Tests
         }
 
         [Fact]
+        public void ThePortalBackIntoALevelAppliesItsSavedState()
+        {
+            var game = World.Start();
+            World.Hold("Horizontal", 1, 40);
+            World.Key(KeyCode.E);
+            WalkIntoTheNextLevel(game);
+            World.Run(50);
+            WalkInto(game, "level1", -1);
+
+            Assert.False(GameObject.Find("Target_Door").GetComponent<BoxCollider2D>().enabled);
+            var save = File.ReadAllText(World.SaveFile);
+            Assert.Matches("\"Target_Door\",\\s+\"state\": \"Off\"", save);
+            Assert.Matches("\"Trigger_Lever\",\\s+\"state\": \"On\"", save);
+        }
+
+        [Fact]
         public void RestartStartsInTheSavedLevelAtTheSavedPortal()
         {
             WalkIntoTheNextLevel(World.Start());
