@@ -62,7 +62,7 @@ namespace StarTaker
 
         IEnumerator Loop()
         {
-            while (true)
+            while (Frames.Count > 0)
             {
                 for (int i = 0; i < Frames.Count; ++i)
                 {

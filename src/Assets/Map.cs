@@ -314,7 +314,6 @@ namespace StarTaker {
               collider = new TileCollider(((float)obj.X * Scale), ((float)(-obj.Y) * Scale), ((float)obj.Width * Scale), ((float)obj.Height * Scale), objectGroup.Properties);
             } else {
               Debug.LogWarning("Found tile collider object of type '{0}', which is unsupported (only Basic and Polygon are supported).".FormatInvariant(obj.ObjectType.ToString()));
-              break;
             }            
           }
           

@@ -81,6 +81,11 @@ namespace StarTaker
 
 		public void ProcessScreenshotInput(bool modeSwitch)
 		{
+			if (m_screenshotSystem.ScreenshotPaths.Count == 0)
+			{
+				return;
+			}
+
 			var screenshotChanged = modeSwitch;
 			if (Input.GetKeyUp(m_previousScreenshotKey))
 			{

@@ -38,18 +38,80 @@ namespace ClipperLib
             return true;
         }
 
-        /// <summary>The union of the subject paths, filled by the non-zero rule.</summary>
-        public bool Execute(ClipType clipType, List<List<IntPoint>> solution)
+        /// <summary>The union of the subject paths, filled by the non-zero rule: its outer paths, each with its holes as children.</summary>
+        public bool Execute(ClipType clipType, PolyTree polytree)
         {
-            solution.Clear();
-            var union = Clipper2Lib.Clipper.Union(m_subjects, FillRule.NonZero);
-            solution.AddRange(union.Select(path => path.Select(point => new IntPoint(point.X, point.Y)).ToList()));
+            polytree.Clear();
+            var union = new PolyTree64();
+            var clipper = new Clipper64();
+            clipper.AddSubject(m_subjects);
+            clipper.Execute(Clipper2Lib.ClipType.Union, FillRule.NonZero, union);
+            polytree.Add(union);
             return true;
         }
 
         public void Clear()
         {
             m_subjects.Clear();
+        }
+    }
+
+    public class PolyNode
+    {
+        private PolyNode m_parent;
+        private int m_index;
+
+        public List<IntPoint> Contour { get; } = new List<IntPoint>();
+        public List<PolyNode> Childs { get; } = new List<PolyNode>();
+        public int ChildCount
+        {
+            get { return Childs.Count; }
+        }
+
+        public bool IsHole { get; private set; }
+
+        /// <summary>The next node depth first: the first child, else the next sibling of this node or of its nearest parent that has one.</summary>
+        public PolyNode GetNext()
+        {
+            if (ChildCount > 0)
+            {
+                return Childs[0];
+            }
+
+            for (var node = this; node.m_parent != null; node = node.m_parent)
+            {
+                if (node.m_index + 1 < node.m_parent.ChildCount)
+                {
+                    return node.m_parent.Childs[node.m_index + 1];
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>Adds Clipper2's children of the path, and theirs, below this node.</summary>
+        internal void Add(PolyPath64 path)
+        {
+            foreach (PolyPath64 child in path)
+            {
+                var node = new PolyNode { m_parent = this, m_index = ChildCount, IsHole = child.IsHole };
+                node.Contour.AddRange(child.Polygon.Select(point => new IntPoint(point.X, point.Y)));
+                Childs.Add(node);
+                node.Add(child);
+            }
+        }
+    }
+
+    public class PolyTree : PolyNode
+    {
+        public PolyNode GetFirst()
+        {
+            return ChildCount > 0 ? Childs[0] : null;
+        }
+
+        public void Clear()
+        {
+            Childs.Clear();
         }
     }
 }

@@ -38,7 +38,8 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicsMaterial2D sharedMaterial { get; set; }
 
-        internal abstract Vector2[] WorldPoints();
+        /// <summary>The collider's paths in world space, filled by the even-odd rule.</summary>
+        internal abstract Vector2[][] WorldPoints();
     }
 
     /// <summary>Placed at its object's position; scale is ignored.</summary>
@@ -47,26 +48,47 @@ namespace UnityEngine
         public Vector2 offset { get; set; }
         public Vector2 size { get; set; } = new Vector2(1, 1);
 
-        internal override Vector2[] WorldPoints()
+        internal override Vector2[][] WorldPoints()
         {
             var centre = (Vector2)transform.position + offset;
             var half = size * 0.5f;
             return new[]
             {
-                new Vector2(centre.x - half.x, centre.y - half.y), new Vector2(centre.x + half.x, centre.y - half.y),
-                new Vector2(centre.x + half.x, centre.y + half.y), new Vector2(centre.x - half.x, centre.y + half.y),
+                new[]
+                {
+                    new Vector2(centre.x - half.x, centre.y - half.y), new Vector2(centre.x + half.x, centre.y - half.y),
+                    new Vector2(centre.x + half.x, centre.y + half.y), new Vector2(centre.x - half.x, centre.y + half.y),
+                },
             };
         }
     }
 
+    /// <summary>Its paths are filled by the even-odd rule, so a path inside another is a hole in it.</summary>
     public class PolygonCollider2D : Collider2D
     {
-        public Vector2[] points { get; set; } = new Vector2[0];
+        private Vector2[][] m_paths = { new Vector2[0] };
 
-        internal override Vector2[] WorldPoints()
+        public Vector2[] points
+        {
+            get { return m_paths[0]; }
+            set { m_paths[0] = value; }
+        }
+
+        public int pathCount
+        {
+            get { return m_paths.Length; }
+            set { m_paths = Enumerable.Range(0, value).Select(index => index < m_paths.Length ? m_paths[index] : new Vector2[0]).ToArray(); }
+        }
+
+        public void SetPath(int index, Vector2[] points)
+        {
+            m_paths[index] = points;
+        }
+
+        internal override Vector2[][] WorldPoints()
         {
             var position = (Vector2)transform.position;
-            return points.Select(point => point + position).ToArray();
+            return m_paths.Select(path => path.Select(point => point + position).ToArray()).ToArray();
         }
     }
 
@@ -185,7 +207,7 @@ namespace UnityEngine
         }
 
         /// <summary>Moves a body along one axis, stopping a small gap before the first solid collider in its way.</summary>
-        private static void Move(Rigidbody2D body, int axis, List<Vector2[]> solids)
+        private static void Move(Rigidbody2D body, int axis, List<Vector2[][]> solids)
         {
             var velocity = body.velocity;
             var delta = (axis == 0 ? velocity.x : velocity.y) * Time.deltaTime;
@@ -231,7 +253,7 @@ namespace UnityEngine
         ///     How far a box can go along an axis before it meets the polygon: where the polygon's vertices meet its
         ///     leading side, or its leading corners meet the polygon's edges.
         /// </summary>
-        private static float Sweep(Rect box, Vector2[] polygon, int axis, int sign)
+        private static float Sweep(Rect box, Vector2[][] polygon, int axis, int sign)
         {
             Func<Vector2, Vector2> along = point => axis == 0 ? new Vector2(sign * point.x, point.y) : new Vector2(sign * point.y, point.x);
             var min = along(new Vector2(box.x, box.y));
@@ -266,7 +288,7 @@ namespace UnityEngine
         }
 
         /// <summary>Whether the polygon reaches into the inside of the box.</summary>
-        private static bool Overlaps(Rect box, Vector2[] polygon)
+        private static bool Overlaps(Rect box, Vector2[][] polygon)
         {
             return Edges(polygon).Any(edge => CrossesBox(edge.Item1, edge.Item2, box)) || Inside(new Vector2(box.x + box.width * 0.5f, box.y + box.height * 0.5f), polygon);
         }
@@ -297,7 +319,7 @@ namespace UnityEngine
             return enter < leave;
         }
 
-        private static bool Inside(Vector2 point, Vector2[] polygon)
+        private static bool Inside(Vector2 point, Vector2[][] polygon)
         {
             var inside = false;
             foreach (var (a, b) in Edges(polygon))
@@ -327,13 +349,14 @@ namespace UnityEngine
             return t >= 0 && t <= 1 && u >= 0 && u <= 1 ? t : float.MaxValue;
         }
 
-        private static IEnumerable<(Vector2, Vector2)> Edges(Vector2[] polygon)
+        private static IEnumerable<(Vector2, Vector2)> Edges(Vector2[][] paths)
         {
-            return polygon.Select((point, index) => (point, polygon[(index + 1) % polygon.Length]));
+            return paths.SelectMany(polygon => polygon.Select((point, index) => (point, polygon[(index + 1) % polygon.Length])));
         }
 
-        private static Rect Bounds(Vector2[] points, float margin)
+        private static Rect Bounds(Vector2[][] paths, float margin)
         {
+            var points = paths.SelectMany(path => path).ToList();
             var minX = points.Min(point => point.x) - margin;
             var minY = points.Min(point => point.y) - margin;
             return new Rect(minX, minY, points.Max(point => point.x) + margin - minX, points.Max(point => point.y) + margin - minY);

@@ -22,6 +22,14 @@ namespace StarTaker.Tests
         public void ViewingModeDrawsTheScreenshotsInTurnAndIgnoresMovement()
         {
             var game = World.Start();
+            Assert.DoesNotContain("Error", World.Log(() =>
+            {
+                World.Key(KeyCode.Tab);
+                World.Key(KeyCode.LeftArrow);
+                World.Key(KeyCode.RightArrow);
+                World.Key(KeyCode.Tab);
+            }));
+
             World.Key(KeyCode.F12);
             World.Key(KeyCode.F12);
             World.Key(KeyCode.Tab);

@@ -47,6 +47,16 @@ namespace StarTaker.Tests
         }
 
         [Fact]
+        public void ATileColliderOfAnUnsupportedShapeIsSkippedAndTheOtherTilesKeepTheirs()
+        {
+            var save = World.LevelSave("ellipse", "level1", "<tile id=\"0\">",
+                "<tile id=\"9\"><objectgroup><object id=\"1\" width=\"16\" height=\"16\"><ellipse/></object></objectgroup></tile><tile id=\"0\">", "Start");
+            Assert.Contains("'Ellipse', which is unsupported", World.Log(() => World.Start(save)));
+            World.Run(5);
+            Assert.Equal(1.0f, World.Player.transform.position.y, 1);
+        }
+
+        [Fact]
         public void MapLoadOfAMissingFileIsNull()
         {
             Assert.Null(Map.Load("Levels/missing.tmx"));

@@ -16,7 +16,7 @@ namespace StarTaker.Configuration
 		{
 			try
 			{
-				using (var fileStream = new FileStream(Path.Combine(c_configurationFolderPath, path), FileMode.Open))
+				using (var fileStream = new FileStream(Path.Combine(c_configurationFolderPath, path), FileMode.Open, FileAccess.Read))
 				using (var streamReader = new StreamReader(fileStream))
 				{
 					var serializer = JsonSerializer.Create(new JsonSerializerSettings

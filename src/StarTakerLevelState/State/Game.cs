@@ -17,7 +17,7 @@ namespace StarTaker.State
     {
       try
       {
-        using (var file = new FileStream(Path.Combine(c_gameSaveFolderPath, path), FileMode.Open))
+        using (var file = new FileStream(Path.Combine(c_gameSaveFolderPath, path), FileMode.Open, FileAccess.Read))
         using (var reader = new StreamReader(file))
         {
           var serializer = JsonSerializer.Create(new JsonSerializerSettings() { ContractResolver = new DashCasePropertyNamesContractResolver()});

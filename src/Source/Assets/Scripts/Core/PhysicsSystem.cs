@@ -155,7 +155,7 @@ namespace StarTaker
             }
 
             var clipper = new ClipperLib.Clipper();
-            var clipped = new List<List<IntPoint>>();
+            var clipped = new PolyTree();
 
             clipper.AddPaths(colliderPaths, PolyType.ptSubject, true);
             clipper.Execute(ClipType.ctUnion, clipped);
@@ -174,14 +174,14 @@ namespace StarTaker
         }
 
         /// <summary>
-        ///     Given a list of paths, create PolygonCollider2D components on the given game object in the map's
-        ///     collider game object root.
+        ///     Given a tree of paths, create a PolygonCollider2D component for each outer path, with its holes, on
+        ///     a game object in the map's collider game object root.
         /// </summary>
         /// <param name="map">
         ///     Reference to the parent map.
         /// </param>
         /// <param name="paths">
-        ///     List of paths to create components from.
+        ///     Tree of paths to create components from.
         /// </param>
         /// <param name="collidersRoot">
         ///     Root for all colliders.
@@ -189,16 +189,26 @@ namespace StarTaker
         /// <param name="createTriggerColliderComponent">
         ///     Action to perform on the GameObject.
         /// </param>
-        private void CreateCollidersFromPaths(Map map, List<List<IntPoint>> paths, GameObject collidersRoot, Action<GameObject> createTriggerColliderComponent)
+        private void CreateCollidersFromPaths(Map map, PolyTree paths, GameObject collidersRoot, Action<GameObject> createTriggerColliderComponent)
         {
             int i = 0;
-            foreach (var path in paths)
+            for (var path = paths.GetFirst(); path != null; path = path.GetNext())
             {
+                if (path.IsHole)
+                {
+                    continue;
+                }
+
                 var go = new GameObject("Collider_{0}".FormatInvariant(i));
                 go.transform.SetParent(collidersRoot.transform);
                 go.layer = LayerMask.NameToLayer(c_physicsLayer);
                 var collider = go.AddComponent<PolygonCollider2D>();
-                collider.points = path.Select(CreateVectorFromScaledPoint).ToArray();
+                collider.points = path.Contour.Select(CreateVectorFromScaledPoint).ToArray();
+                collider.pathCount = 1 + path.ChildCount;
+                for (int hole = 0; hole < path.ChildCount; ++hole)
+                {
+                    collider.SetPath(1 + hole, path.Childs[hole].Contour.Select(CreateVectorFromScaledPoint).ToArray());
+                }
 
                 if (createTriggerColliderComponent != null)
                 {
