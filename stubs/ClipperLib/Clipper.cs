@@ -106,7 +106,7 @@ namespace ClipperLib
     {
         public PolyNode GetFirst()
         {
-            return ChildCount > 0 ? Childs[0] : null;
+            return GetNext();
         }
 
         public void Clear()
