@@ -2,7 +2,7 @@ using System;
 
 namespace StarTaker.Utility
 {
-    public static class EventExtensions
+    public static class EventHandlerExtensions
     {
         public static void Raise(this EventHandler eventHandler, object sender)
         {

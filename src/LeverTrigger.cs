@@ -6,7 +6,7 @@ namespace StarTaker
     {
         bool m_isActive;
 
-        void OnCollisionEnter2D(Collision2D collider)
+        void OnCollisionEnter2D(Collision2D collision)
         {
             m_isActive = true;
         }

@@ -4,7 +4,7 @@ namespace StarTaker
 {
     public class PressurePadTrigger : Trigger
     {
-        void OnCollisionEnter2D(Collision2D collider)
+        void OnCollisionEnter2D(Collision2D collision)
         {
             Toggle();
         }

@@ -11,13 +11,13 @@ namespace StarTaker.Utility
             var texture = new Texture2D(0, 0);
             try
             {
-                var mapFileInBytes = File.ReadAllBytes(imagePath);
-                texture.LoadImage(mapFileInBytes);
+                var imageFileInBytes = File.ReadAllBytes(imagePath);
+                texture.LoadImage(imageFileInBytes);
 
                 texture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false, true);
                 texture.filterMode = FilterMode.Point;
 
-                texture.LoadImage(mapFileInBytes);
+                texture.LoadImage(imageFileInBytes);
 
                 return texture;
             }
