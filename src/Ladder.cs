@@ -15,7 +15,7 @@ namespace StarTaker
 
         void OnTriggerEnter2D(Collider2D other)
         {
-            if (other.name == "Player")
+            if (other.name == Player.NAME)
             {
                 m_map.ActiveLadder = this;
             }
@@ -23,7 +23,7 @@ namespace StarTaker
 
         void OnTriggerExit2D(Collider2D other)
         {
-            if (other.name == "Player" && m_map.ActiveLadder == this)
+            if (other.name == Player.NAME && m_map.ActiveLadder == this)
             {
                 m_map.ActiveLadder = null;
             }

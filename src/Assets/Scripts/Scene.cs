@@ -66,7 +66,7 @@ namespace StarTaker
       if (mPlayerGameObject != null)
         throw new ArgumentException("Player visuals have already been initialized!");
 
-      var go = new GameObject(c_playerSortingLayer);
+      var go = new GameObject(Player.NAME);
       var spriteRenderer = go.AddComponent<SpriteRenderer>();
       spriteRenderer.sprite = SpriteManager.Instance.GetSprite("player");
       spriteRenderer.sortingLayerName = c_playerSortingLayer;
