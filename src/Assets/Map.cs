@@ -200,8 +200,7 @@ namespace StarTaker {
       }
 
       var name = Path.GetFileNameWithoutExtension(resourcePath);
-      Map map = new Map(name, tmx);
-      return map;
+      return new Map(name, tmx);
     }
     
     public MapObject GetPortal(string name) {

@@ -11,8 +11,7 @@ namespace StarTaker {
     private ParallaxSystem() { }
 
     public static ParallaxSystem Create() {
-      ParallaxSystem parallaxSystem = new ParallaxSystem();
-      return parallaxSystem;
+      return new ParallaxSystem();
     }
 
     public void Setup(Scene scene) {

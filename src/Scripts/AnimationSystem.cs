@@ -11,8 +11,7 @@ namespace StarTaker
 
 		public static AnimationSystem Create(Configuration.Animation config)
 		{
-			var result = new AnimationSystem();
-			return result;
+			return new AnimationSystem();
 		}
 
 		public void Setup(Player player, GameObject gameObject)

@@ -21,8 +21,7 @@ namespace StarTaker.State
         using (var reader = new StreamReader(file))
         {
           var serializer = JsonSerializer.Create(new JsonSerializerSettings() { ContractResolver = new DashCasePropertyNamesContractResolver()});
-          var game = serializer.Deserialize<Game>(new JsonTextReader(reader));
-          return game;
+          return serializer.Deserialize<Game>(new JsonTextReader(reader));
         }
       }
       catch (IOException error)

@@ -101,7 +101,6 @@ namespace StarTaker
       backgroundsGameObject.transform.SetParent(mapGameObject.transform, true);
 
       var sortOrder = -map.ParallaxLayers.Count;
-      var environmentSortingLayer = c_backgroundSortingLayer;
       foreach (var layer in map.ParallaxLayers)
       {
         var parallaxLayerGameObject = new GameObject(layer.Name);
@@ -111,7 +110,7 @@ namespace StarTaker
         var spriteRenderer = parallaxLayerGameObject.AddComponent<SpriteRenderer>();
         spriteRenderer.sprite = layer.Sprite;
         spriteRenderer.sortingOrder = sortOrder;
-        spriteRenderer.sortingLayerName = environmentSortingLayer;
+        spriteRenderer.sortingLayerName = c_backgroundSortingLayer;
 
         layer.AddAsComponent(parallaxLayerGameObject);
         mParallaxLayerGameObjects.Add(parallaxLayerGameObject);

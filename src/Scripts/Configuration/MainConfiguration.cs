@@ -24,8 +24,7 @@ namespace StarTaker.Configuration
 						ContractResolver = new DashCasePropertyNamesContractResolver()
 					});
 
-					var jsonResult = serializer.Deserialize<MainConfiguration>(new JsonTextReader(streamReader));
-					return jsonResult;
+					return serializer.Deserialize<MainConfiguration>(new JsonTextReader(streamReader));
 				}
 			}
 			catch (IOException ex)
