@@ -14,7 +14,9 @@ namespace StarTaker.Utility
                 var imageFileInBytes = File.ReadAllBytes(imagePath);
                 texture.LoadImage(imageFileInBytes);
 
-                texture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false, true);
+                var sizeTexture = texture;
+                texture = new Texture2D(sizeTexture.width, sizeTexture.height, TextureFormat.RGBA32, false, true);
+                UnityEngine.Object.Destroy(sizeTexture);
                 texture.filterMode = FilterMode.Point;
 
                 texture.LoadImage(imageFileInBytes);

@@ -262,7 +262,9 @@ namespace StarTaker {
           var data = File.ReadAllBytes(path);
           texture.LoadImage(data);
 
-          texture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false, true);
+          var sizeTexture = texture;
+          texture = new Texture2D(sizeTexture.width, sizeTexture.height, TextureFormat.RGBA32, false, true);
+          UnityEngine.Object.Destroy(sizeTexture);
           texture.filterMode = FilterMode.Point;
           texture.LoadImage(data);
         }

@@ -225,6 +225,7 @@ namespace StarTaker
 			 var currentScreenshot = sender as Texture2D;
 			 if (currentScreenshot != null)
 			 {
+			 	UnityEngine.Object.Destroy(m_currentScreenshotTexture);
 			 	m_currentScreenshotTexture = currentScreenshot;
 			 }
 		}

@@ -16,6 +16,11 @@ namespace StarTaker.Tests
             var texture = new Texture2D(0, 0);
             Assert.True(texture.LoadImage(File.ReadAllBytes(Path.Combine(World.StreamingAssets, "Screenshots", "screenshot_1.png"))));
             Assert.Equal((640, 480), (texture.width, texture.height));
+
+            File.Delete(Path.Combine(World.StreamingAssets, "Screenshots", "screenshot_0.png"));
+            World.Key(KeyCode.F5);
+            World.Key(KeyCode.F12);
+            Assert.True(File.Exists(Path.Combine(World.StreamingAssets, "Screenshots", "screenshot_2.png")));
         }
 
         [Fact]

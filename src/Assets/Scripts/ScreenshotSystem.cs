@@ -36,7 +36,12 @@ namespace StarTaker {
 
     private string GetNextScreenshotPath()
     {
-      return Path.Combine(m_screenshotsFolderPath, c_screenshotFileFormatString.FormatInvariant(m_screenshotPaths.Count));
+      for (var index = m_screenshotPaths.Count; ; ++index)
+      {
+        var path = Path.Combine(m_screenshotsFolderPath, c_screenshotFileFormatString.FormatInvariant(index));
+        if (!m_screenshotPaths.Contains(path))
+          return path;
+      }
     }
 
     private List<string> m_screenshotPaths = new List<string>();
